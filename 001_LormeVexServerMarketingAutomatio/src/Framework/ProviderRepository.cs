@@ -7,6 +7,7 @@ using System.Linq;
 using LormeVexServer.Data.Dynamic;
 using LormeVexServer.Data;
 using LormeVexServer.MarketingAutomationIntegration.Eloqua.Contracts.DataClasses;
+using LormeVexServer.MarketingAutomationIntegration.Eloqua.Contracts.Interfaces;
 using LormeVexServer.MarketingAutomationIntegration.Core;
 using LormeVexServer.ServiceLocation;
 using System.Diagnostics.CodeAnalysis;
