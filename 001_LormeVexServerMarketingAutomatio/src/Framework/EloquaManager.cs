@@ -117,7 +117,13 @@ namespace LormeVexServer.MarketingAutomationIntegration.Eloqua.Framework
 
                 var eloquaContact = ConvertAttrToContact(remainingAttributes);
 
-                var response = !string.IsNullOrEmpty(ProviderRepository.GetTrackingCookie()) ? EloquaService.UpdateContact(eloquaContact) : EloquaService.CreateContact(eloquaContact);
+                // The tracking cookie holds the id of the contact to update.
+                var trackingCookie = ProviderRepository.GetTrackingCookie();
+                if (!string.IsNullOrEmpty(trackingCookie))
+                {
+                    eloquaContact.id = int.Parse(trackingCookie);
+                }
+                var response = !string.IsNullOrEmpty(trackingCookie) ? EloquaService.UpdateContact(eloquaContact) : EloquaService.CreateContact(eloquaContact);
 
                 if (formSettings.ContainsKey("elqFormUrl"))
                 {
