@@ -58,7 +58,7 @@ namespace LormeVexServer.MarketingAutomationIntegration.Eloqua.Services
             // its credentials are complete.
             if (activeProvider is EloquaProvider && activeProvider.IsReady())
             {
-                EloquaManager.GetContactLists();
+                eloquaLists.AddRange(EloquaManager.GetContactLists());
             }
 
             return eloquaLists;
