@@ -27,6 +27,7 @@ namespace LormeVexServer.Eloqua.Tests
             Assert.Contains(new KeyValuePair<string, string>("firstName", name), byId);
             Assert.Contains(new KeyValuePair<string, string>("title", "Chief"), byId);
             Assert.Contains(new KeyValuePair<string, string>("id", first.id.ToString()), byId);
+            Assert.Equal(byId, manager.GetContact(new Dictionary<string, object> { { "search", "Lyon" }, { "id", first.id } }));
             Assert.Equal(new[] { new KeyValuePair<string, string>("city", "Lyon") }, manager.GetContact(Criteria("search", name + "@example.com")));
             Assert.Empty(manager.GetContact(Criteria("id", 999999)));
             Assert.Contains(new KeyValuePair<string, string>("100009", "Lyon"), manager.RetrieveAllObjectInstances());

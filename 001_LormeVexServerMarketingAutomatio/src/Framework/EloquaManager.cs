@@ -194,7 +194,7 @@ namespace LormeVexServer.MarketingAutomationIntegration.Eloqua.Framework
                     var contactFields = EloquaService.GetContactFields();
                     if (lookupCriteria.ContainsKey("id"))
                     {
-                        var i = int.Parse(lookupCriteria.First().Value.ToString());
+                        var i = int.Parse(lookupCriteria["id"].ToString());
                         var contact = EloquaService.GetContact(i);
                         if (contact == null || contact.id != i)
                         {
