@@ -53,7 +53,7 @@ namespace LormeVexServer.Eloqua.Tests
         }
 
         /// <summary>
-        /// Stores a settings record directly, earlier than the fixture's, and removes it afterwards.
+        /// Stores a settings record directly, later than the fixture's, and removes it afterwards.
         /// </summary>
         private static void WithStoredSettings(EloquaSettings settings, Action test)
         {
@@ -138,23 +138,23 @@ namespace LormeVexServer.Eloqua.Tests
         }
 
         [Fact]
-        public void SettingsStoreReturnsTheEarliestRecordUntilItIsDeleted()
+        public void SettingsStoreReturnsTheLatestRecordUntilItIsDeleted()
         {
             var store = DynamicDataStoreFactory.Instance.GetStore(typeof(EloquaSettings));
-            var unnamed = store.Save(new EloquaSettings { LastUpdated = new DateTime(1999, 1, 1) });
-            var later = store.Save(new EloquaSettings { UserName = "later", LastUpdated = new DateTime(2001, 1, 1) });
-            var earliest = store.Save(new EloquaSettings { UserName = "earliest", LastUpdated = new DateTime(2000, 1, 1) });
+            var unnamed = store.Save(new EloquaSettings { LastUpdated = new DateTime(2102, 1, 1) });
+            var latest = store.Save(new EloquaSettings { UserName = "latest", LastUpdated = new DateTime(2101, 1, 1) });
+            var older = store.Save(new EloquaSettings { UserName = "older", LastUpdated = new DateTime(2100, 1, 1) });
             var repository = new ProviderRepository();
             try
             {
-                Assert.Equal("earliest", ((EloquaSettings)repository.GetProviderSettings()).UserName);
-                repository.DeleteProviderSettings(earliest);
-                Assert.Equal("later", ((EloquaSettings)repository.GetProviderSettings()).UserName);
+                Assert.Equal("latest", ((EloquaSettings)repository.GetProviderSettings()).UserName);
+                repository.DeleteProviderSettings(latest);
+                Assert.Equal("older", ((EloquaSettings)repository.GetProviderSettings()).UserName);
             }
             finally
             {
                 repository.DeleteProviderSettings(unnamed);
-                repository.DeleteProviderSettings(later);
+                repository.DeleteProviderSettings(older);
             }
         }
 
@@ -197,7 +197,7 @@ namespace LormeVexServer.Eloqua.Tests
         [Fact]
         public void BlankCredentialMakesTheProviderNotReady()
         {
-            WithStoredSettings(new EloquaSettings { UserName = "blank", Password = " ", CompanyName = EloquaFixture.Company, LastUpdated = new DateTime(1999, 1, 1) }, () =>
+            WithStoredSettings(new EloquaSettings { UserName = "blank", Password = " ", CompanyName = EloquaFixture.Company, LastUpdated = new DateTime(2100, 1, 1) }, () =>
             {
                 var provider = new EloquaProvider();
                 WorkingContext.Current.ActiveProvider = provider;

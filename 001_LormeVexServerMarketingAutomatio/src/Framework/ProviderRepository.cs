@@ -43,12 +43,12 @@ namespace LormeVexServer.MarketingAutomationIntegration.Eloqua.Framework
 
         public IProviderSettings GetProviderSettings()
         {
-            // Picks the record with the earliest LastUpdated among those with a non-null user
-            // name: with records saved at 10:00 and 11:00, the 10:00 one is returned. The result
+            // Picks the record with the latest LastUpdated among those with a non-null user
+            // name: with records saved at 10:00 and 11:00, the 11:00 one is returned. The result
             // is null when the store holds none.
             var eloquaSettings = LormeVexServer.Data.Dynamic.DynamicDataStoreFactory.Instance.GetStore(
                                              typeof(EloquaSettings)).LoadAll<EloquaSettings>()
-                                             .OrderBy(x => x.LastUpdated).FirstOrDefault(x => x.UserName != null);
+                                             .OrderByDescending(x => x.LastUpdated).FirstOrDefault(x => x.UserName != null);
             return eloquaSettings;
         }
 
