@@ -52,6 +52,7 @@ namespace LormeVexServer.Eloqua.Tests
             var id = Regex.Match(profile, @"Id: (\d+)").Groups[1].Value;
 
             _site.Post("Form.aspx", "firstName", "Anna");
+            Assert.True(_site.Cookies.GetCookies(new Uri("http://127.0.0.1:8090/"))["_elmai_trk"].Expires > DateTime.Now.AddDays(300));
             profile = _site.Get("Profile.aspx");
             Assert.Contains($"Id: {id}, Email: {email}", profile);
             Assert.Contains("<td>firstName</td><td>Anna</td>", profile);

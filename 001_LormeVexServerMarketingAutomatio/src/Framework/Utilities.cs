@@ -82,8 +82,10 @@ namespace LormeVexServer.MarketingAutomationIntegration.Eloqua.Framework
                 if (cookie != null)
                 {
                     // An existing cookie sent by the browser is overwritten in the response with
-                    // the newly protected value.
+                    // the newly protected value; the request cookie carries no expiry, so it gets
+                    // one year again, as a new cookie does.
                     cookie.Value = ProtectCookieValue(cookieName, value.ToString());
+                    cookie.Expires = System.DateTime.Now.AddYears(1);
                     HttpContext.Current.Response.Cookies.Set(cookie);
                 }
                 // else create the cookie
