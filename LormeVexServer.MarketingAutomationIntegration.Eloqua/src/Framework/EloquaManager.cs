@@ -7,6 +7,7 @@ using LormeVexServer.MarketingAutomation.EloquaService.Contracts.Interfaces;
 using LormeVexServer.MarketingAutomation.EloquaService.Service;
 using LormeVexServer.MarketingAutomationIntegration.Core;
 using LormeVexServer.MarketingAutomationIntegration.Domain;
+using LormeVexServer.MarketingAutomationIntegration.Eloqua.Contracts.Constants;
 using LormeVexServer.MarketingAutomationIntegration.Eloqua.Contracts.DataClasses;
 using LormeVexServer.MarketingAutomationIntegration.Eloqua.Contracts.Interfaces;
 using LormeVexServer.MarketingAutomationIntegration.Helpers;
@@ -265,7 +266,7 @@ namespace LormeVexServer.MarketingAutomationIntegration.Eloqua.Framework
                     new EloquaDataList
                     {
                         Id = 0,
-                        Name = "Contact",
+                        Name = ELConstants.DatabaseName,
                         ParentName = "Eloqua.Contact",
                         FeatureSupport = new FeatureSupport() { IsSupportedInVisitorGroups = true, IsSupportedInDynamicContent = true }
                     }

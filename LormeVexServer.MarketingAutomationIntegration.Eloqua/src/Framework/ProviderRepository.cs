@@ -6,6 +6,7 @@
 using System.Linq;
 using LormeVexServer.Data.Dynamic;
 using LormeVexServer.Data;
+using LormeVexServer.MarketingAutomationIntegration.Eloqua.Contracts.Constants;
 using LormeVexServer.MarketingAutomationIntegration.Eloqua.Contracts.DataClasses;
 using LormeVexServer.MarketingAutomationIntegration.Eloqua.Contracts.Interfaces;
 using LormeVexServer.MarketingAutomationIntegration.Core;
@@ -20,7 +21,7 @@ namespace LormeVexServer.MarketingAutomationIntegration.Eloqua.Framework
     {
         public string GetTrackingCookie()
         {
-            return Utilities.GetTrackingCookie("_elmai_trk");
+            return Utilities.GetTrackingCookie(ELConstants.CookieName);
         }
 
         /// <summary>

@@ -14,6 +14,7 @@ using LormeVexServer.MarketingAutomation.EloquaService.Contracts.Dataclasses;
 using LormeVexServer.MarketingAutomationIntegration.Core;
 using LormeVexServer.MarketingAutomationIntegration.Core.Enums;
 using LormeVexServer.MarketingAutomationIntegration.Domain;
+using LormeVexServer.MarketingAutomationIntegration.Eloqua.Contracts.Constants;
 using LormeVexServer.MarketingAutomationIntegration.Eloqua.Contracts.DataClasses;
 using LormeVexServer.MarketingAutomationIntegration.Eloqua.Contracts.Interfaces;
 using LormeVexServer.MarketingAutomationIntegration.Eloqua.Framework;
@@ -251,7 +252,7 @@ namespace LormeVexServer.MarketingAutomationIntegration
             {
                 // This cookie name must match the one ProviderRepository.GetTrackingCookie reads,
                 // or ProfileService.GetCurrentProfile cannot find the contact.
-                ProviderRepository.UpsertTrackingCookie("_elmai_trk", contact.id);
+                ProviderRepository.UpsertTrackingCookie(ELConstants.CookieName, contact.id);
             }
         }
 
@@ -340,7 +341,7 @@ namespace LormeVexServer.MarketingAutomationIntegration
         /// </summary>
         public override void UpsertTrackingCookie(string cookieValue, string objectType = "")
         {
-            ProviderRepository.UpsertTrackingCookie("_elmai_trk", cookieValue);
+            ProviderRepository.UpsertTrackingCookie(ELConstants.CookieName, cookieValue);
         }
     }
 
