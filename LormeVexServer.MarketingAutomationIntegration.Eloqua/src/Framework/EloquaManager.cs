@@ -462,8 +462,7 @@ namespace LormeVexServer.MarketingAutomationIntegration.Eloqua.Framework
             var cFields = EloquaService.GetContactFields();
             // -- Call the services and get info out.
             // -- link accordingly and assign.
-            var fields = new List<FieldValue>();
-            fields = Attributes.Select(p => new FieldValue
+            var fields = Attributes.Select(p => new FieldValue
             { 
                 id = cFields.Elements.Where(cf => ToCamelCase(cf.Name) == p.Key).Select(e => e.Id).FirstOrDefault(),
                 value = p.Value

@@ -47,15 +47,13 @@ namespace LormeVexServer.MarketingAutomationIntegration.Eloqua.Framework
             // Picks the record with the latest LastUpdated among those with a non-null user
             // name: with records saved at 10:00 and 11:00, the 11:00 one is returned. The result
             // is null when the store holds none.
-            var eloquaSettings = LormeVexServer.Data.Dynamic.DynamicDataStoreFactory.Instance.GetStore(
-                                             typeof(EloquaSettings)).LoadAll<EloquaSettings>()
-                                             .OrderByDescending(x => x.LastUpdated).FirstOrDefault(x => x.UserName != null);
-            return eloquaSettings;
+            return DynamicDataStoreFactory.Instance.GetStore(typeof(EloquaSettings)).LoadAll<EloquaSettings>()
+                .OrderByDescending(x => x.LastUpdated).FirstOrDefault(x => x.UserName != null);
         }
 
         public void DeleteProviderSettings(Identity Id)
         {
-            LormeVexServer.Data.Dynamic.DynamicDataStoreFactory.Instance.GetStore(typeof(EloquaSettings)).Delete(Id);
+            DynamicDataStoreFactory.Instance.GetStore(typeof(EloquaSettings)).Delete(Id);
         }
     }
 }

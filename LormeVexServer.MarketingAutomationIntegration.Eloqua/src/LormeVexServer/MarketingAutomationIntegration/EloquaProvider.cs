@@ -60,8 +60,7 @@ namespace LormeVexServer.MarketingAutomationIntegration
             {
                 // Not cached: every read of Settings, including the checks in IsReady and
                 // GetDashboardUrl, asks the manager again.
-                var eSettings = EloquaManager.GetEloquaSettings();
-                return eSettings;
+                return EloquaManager.GetEloquaSettings();
             }
         }
 
@@ -134,7 +133,7 @@ namespace LormeVexServer.MarketingAutomationIntegration
             {
                 // Needs a current HTTP request, because the host part of the returned URL is
                 // rebuilt from it.
-                Uri uri = new Uri(HttpContext.Current.Request.Url.ToString());
+                Uri uri = HttpContext.Current.Request.Url;
                 string strPort = string.Empty;
                 if (uri.Port != 80)
                 {
@@ -212,13 +211,13 @@ namespace LormeVexServer.MarketingAutomationIntegration
                 // An empty email is dropped from the map so no blank value is sent; a non-empty
                 // one must pass validation, or the whole submission fails with ArgumentException
                 // before anything is saved.
-                if (string.IsNullOrEmpty(emailKvPair.Value.ToString()))
+                if (string.IsNullOrEmpty(emailKvPair.Value))
                 {
                     mappingProfile.Remove(emailKvPair.Key);
                 }
                 else
                 {
-                    if (!StringHelper.IsValidEmail(emailKvPair.Value.ToString()))
+                    if (!StringHelper.IsValidEmail(emailKvPair.Value))
                     {
                         throw new ArgumentException("Could not submit form, email of profile is invalid.", "email");
                     }
