@@ -195,9 +195,9 @@ namespace LormeVexServer.MarketingAutomationIntegration.Eloqua.Framework
                     var contactFields = EloquaService.GetContactFields();
                     if (lookupCriteria.ContainsKey("id"))
                     {
-                        var i = int.Parse(lookupCriteria["id"].ToString());
-                        var contact = EloquaService.GetContact(i);
-                        if (contact == null || contact.id != i)
+                        var contactId = int.Parse(lookupCriteria["id"].ToString());
+                        var contact = EloquaService.GetContact(contactId);
+                        if (contact == null || contact.id != contactId)
                         {
                             return new List<KeyValuePair<string, string>>();
                         }

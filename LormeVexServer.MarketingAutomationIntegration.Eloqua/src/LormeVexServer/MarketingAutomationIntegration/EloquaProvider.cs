@@ -122,10 +122,10 @@ namespace LormeVexServer.MarketingAutomationIntegration
         /// </summary>
         public override string GetDashboardUrl()
         {
-            var extSettings = this.EloquaManager.GetEloquaSettings();
+            var eloquaSettings = this.EloquaManager.GetEloquaSettings();
             // A stored user name sends the user to the Eloqua login page; without one, the user is
             // sent to the connector settings page on the current site to enter credentials.
-            if (Settings != null && !string.IsNullOrEmpty(extSettings.UserName))
+            if (Settings != null && !string.IsNullOrEmpty(eloquaSettings.UserName))
             {
                 return "https://login.eloqua.com/";
             }
